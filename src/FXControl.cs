@@ -1,0 +1,48 @@
+using UnityEngine;
+
+/// <summary>
+/// Persistent singleton owning the pooled puffs and displacement rings.
+/// </summary>
+public class FXControl : MonoBehaviour
+{
+    public static FXControl Control;
+
+    public GameObject PuffPrefab;
+    public GameObject RingPrefab;
+    public Color RingColor = Color.white;
+
+    void Awake()
+    {
+        if (Control == null)
+        {
+            DontDestroyOnLoad(gameObject);
+            Control = this;
+        }
+        else if (Control != this)
+        {
+            Destroy(gameObject);
+        }
+
+        PoolControl.Control.CreatePool(PuffPrefab, 50);
+        PoolControl.Control.CreatePool(RingPrefab, 20);
+    }
+
+    public void CreatePuff(Vector3 Position, float Size, Color PuffColor)
+    {
+        Play(PuffPrefab, Position, Size, PuffColor);
+    }
+
+    public void CreateDisplacementRing(Vector3 Position, float Size)
+    {
+        Play(RingPrefab, Position, Size, RingColor);
+    }
+
+    void Play(GameObject Prefab, Vector3 Position, float Size, Color FXColor)
+    {
+        SmokePuff Puff = PoolControl.Control.ReuseObject(Prefab, Position, Quaternion.identity).GetComponent<SmokePuff>();
+        Puff.transform.localScale = Vector3.one * Size;
+        Puff.MR.material.color = FXColor;
+        // Setting the duration restarts the animation from the new scale.
+        Puff.AnmTime = Puff.AnmTime;
+    }
+}
