@@ -9,7 +9,6 @@ public class FXControl : MonoBehaviour
 
     public GameObject PuffPrefab;
     public GameObject RingPrefab;
-    public Color RingColor = Color.white;
 
     void Awake()
     {
@@ -29,20 +28,24 @@ public class FXControl : MonoBehaviour
 
     public void CreatePuff(Vector3 Position, float Size, Color PuffColor)
     {
-        Play(PuffPrefab, Position, Size, PuffColor);
+        Play(PuffPrefab, Position, Size).MR.material.color = PuffColor;
     }
 
+    /// <summary>
+    /// The ring keeps its prefab's own colour.
+    /// </summary>
     public void CreateDisplacementRing(Vector3 Position, float Size)
     {
-        Play(RingPrefab, Position, Size, RingColor);
+        Play(RingPrefab, Position, Size);
     }
 
-    void Play(GameObject Prefab, Vector3 Position, float Size, Color FXColor)
+    SmokePuff Play(GameObject Prefab, Vector3 Position, float Size)
     {
         SmokePuff Puff = PoolControl.Control.ReuseObject(Prefab, Position, Quaternion.identity).GetComponent<SmokePuff>();
         Puff.transform.localScale = Vector3.one * Size;
-        Puff.MR.material.color = FXColor;
-        // Setting the duration restarts the animation from the new scale.
+        // Setting the duration restarts the animation from the new scale; the pooled copy's
+        // first run ended when it was parked.
         Puff.AnmTime = Puff.AnmTime;
+        return Puff;
     }
 }

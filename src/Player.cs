@@ -120,7 +120,7 @@ public class Player : MonoBehaviour {
         Msh = new Mesh();
         InitializeMesh();
         CLD = gameObject.GetComponent<Collider2D>();
-        PlayerColor = GameControl.Control.PlayerColors[PlayerNbr];
+        PlayerColor = GameControl.Control.PlayerColors[PLNbr];
         InitGravityScale = RB.gravityScale;
         InitDrag = RB.drag;
         InitialXDrag = XDrag;
@@ -131,6 +131,7 @@ public class Player : MonoBehaviour {
         // shared asset.
         OutlineDisplay.material = Instantiate(OutlineDisplay.material);
         OutlineDisplay.material.color = Color.white;
+        StartCoroutine(TimeScallingNearPlayer());
     }
 
     private void Update() {

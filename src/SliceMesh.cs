@@ -49,7 +49,14 @@ public class SliceMesh : MonoBehaviour
 
     void Update()
     {
-
+        if (Input.GetMouseButtonDown(0))
+        {
+            StartCoroutine(DrawShape());
+        }
+        if (Input.GetMouseButtonDown(1))
+        {
+            StartCoroutine(CreateSliceLine());
+        }
     }
 
 

@@ -318,8 +318,7 @@ public class TowerControl : MonoBehaviour {
 
 	public void GenerateBase()
 	{
-		// The exclusive maximum of Length-1 means the last base prefab is never chosen.
-		GameObject Base = Instantiate(TowerBases[Random.Range(0, TowerBases.Length-1)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity) as GameObject;
+		GameObject Base = Instantiate(TowerBases[Random.Range(0, TowerBases.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity) as GameObject;
 		TowerHeight += 1;
 	}
 

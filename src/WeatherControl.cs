@@ -38,6 +38,7 @@ public class WeatherControl : MonoBehaviour
         // the frame.
         MainColorLUT = GenerateLUT(MainColors);
         SecondaryColorLUT = GenerateLUT(SecondaryColors);
+        GenerateBackground();
 
         // Lerp with t = 1 returns Color.clear exactly.
         LightCamera.backgroundColor = Color.Lerp(Color.white, Color.clear, 1f);
