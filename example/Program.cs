@@ -54,14 +54,14 @@ public static class Game
     /// called Application.Quit. Returns the number of frames run.</summary>
     public static int Run(TextReader script, TextWriter output)
     {
-        List<(int Frame, string Command, string Rest)> events = Parse(script);
+        List<(int Frame, string Command, string Args)> events = Parse(script);
         int frame = 0, next = 0;
         while (next < events.Count && !Host.QuitRequested)
         {
             while (next < events.Count && events[next].Frame <= frame)
             {
                 var e = events[next++];
-                if (!Apply(e.Command, e.Rest, frame, output)) return frame;
+                if (!Apply(e.Command, e.Args, frame, output)) return frame;
                 if (Host.QuitRequested) return frame;
             }
             if (next >= events.Count) break;

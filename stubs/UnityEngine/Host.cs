@@ -41,6 +41,10 @@ namespace EngineHost
         /// <summary>The contact the physics engine would report to the other body.</summary>
         public static Collision2D Collision(Collider2D other, Vector2 point) => new Collision2D(other, point);
 
+        /// <summary>Errors and exceptions logged since the last Reset (the engine logs a script's
+        /// exception and goes on, as Unity does).</summary>
+        public static IReadOnlyList<string> Errors => Debug.Errors;
+
         public static void Frame() => Runtime.Frame();
         public static void Frames(int count) { for (int i = 0; i < count && !QuitRequested; i++) Runtime.Frame(); }
         public static int FrameCount => Runtime.FrameCount;

@@ -47,6 +47,7 @@ namespace UnityEngine
             Live.Clear(); Behaviours.Clear(); Colliders.Clear(); Cameras.Clear(); PendingStart.Clear();
             DeferredAwake.Clear(); Routines.Clear(); DestroyQueue.Clear(); Moving.Clear(); Scenes.Clear();
             Resources.Registered.Clear();
+            Debug.Errors.Clear();
             PrefabDepth = BuildDepth = FrameCount = FixedSteps = 0;
             QuitRequested = false; PendingScene = null; ActiveScene = "";
             FixedTime = 0;
