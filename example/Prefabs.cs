@@ -177,6 +177,16 @@ public static class Prefabs
             var gem = Joint<AdaptiveCollectable>(go, "Gem", 0, 2);
             gem.gameObject.AddComponent<TrailRenderer>().time = 0.5f;
             gem.TowardPlayerMovementCurve = Curve(0, 1);
+            // A bullet flying across the floor and a spark that plays once.
+            GameObject bullet = Child(go, "Bullet", -30, 10);
+            bullet.AddComponent<SpriteRenderer>().sprite = BestIcon;
+            var bulletTrigger = bullet.AddComponent<PolygonCollider2D>();
+            bulletTrigger.points = Box(1, 1);
+            bulletTrigger.isTrigger = true;
+            bullet.AddComponent<Bullet>();
+            GameObject spark = Child(go, "Spark", 10, 10);
+            spark.AddComponent<SpriteRenderer>();
+            spark.AddComponent<SpriteAnimation>().AnimationFrames = Icons;
         });
 
         // Prefab floors, from the floor's base at the root; TowerControl.GenerateBase / GenerateStage().

@@ -47,6 +47,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         var errors = string.Join("\n", Host.Errors);
+        if (GameControl.Control != null) GameTime.GTime = 1;
         Host.Reset();
         Assert.True(errors.Length == 0, errors);
     }

@@ -216,7 +216,7 @@ namespace UnityEngine
         public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
-            if (newParent == this || Parent == newParent) return;
+            if (ReferenceEquals(newParent, this) || ReferenceEquals(Parent, newParent)) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             Parent?.Children.Remove(this);
