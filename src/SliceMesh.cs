@@ -632,7 +632,7 @@ public class SliceMesh : MonoBehaviour
                 bool ClockwiseSist = !shp1.CLD.OverlapPoint(shp2.transform.TransformPoint(shp2.MSH.vertices[RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom+1]));
                 if (ClockwiseSist)
                 {
-                    for (int k = RemovedFrom; k != HitIndex; k = k + 1 == shp2.MSH.vertexCount ? 0 : k + 1)
+                    for (int k = RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom + 1; k != HitIndex; k = k + 1 == shp2.MSH.vertexCount ? 0 : k + 1)
                     {
                         SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
                         RemovedTo++;
@@ -640,7 +640,7 @@ public class SliceMesh : MonoBehaviour
                 }
                 else
                 {
-                    for (int k = RemovedFrom; k != HitIndex; k = k == 0 ? shp2.MSH.vertexCount - 1 : k - 1)
+                    for (int k = RemovedFrom; k != (HitIndex == 0 ? shp2.MSH.vertexCount - 1 : HitIndex - 1); k = k == 0 ? shp2.MSH.vertexCount - 1 : k - 1)
                     {
                         SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
                         RemovedTo++;
