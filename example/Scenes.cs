@@ -122,6 +122,7 @@ public static class Scenes
         water.WaterPointNbr = 20;
         water.WaveMaxHeight = 2;
         water.WaterSpeed = 1;
+        water.WaterDisipation = 0.05f;
         water.LightColor = new Color(0.4f, 0.7f, 1f, 0.5f);
         GameObject surfaceLight = Prefabs.Child(waterObject, "SurfaceLight");
         surfaceLight.transform.localScale = new Vector3(200, 4, 1);

@@ -51,6 +51,15 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Runtime.Instantiate(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Runtime.Instantiate(original, parent, false, default, default);
 
+        /// <summary>Every T on an active object.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var found = new List<T>();
+            foreach (var go in Runtime.Live)
+                if (go.ActiveInHierarchy) foreach (var c in go.Components) if (c is T t) found.Add(t);
+            return found.ToArray();
+        }
+
         /// <summary>The copy Instantiate makes of an asset (material, mesh, texture).</summary>
         internal virtual Object CopyAsset() { var copy = (Object)MemberwiseClone(); copy.Id = ++NextId; return copy; }
     }
