@@ -74,7 +74,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => ActiveSelf;
-        public bool activeInHierarchy => ActiveInHierarchy;
         public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
@@ -189,7 +188,6 @@ namespace UnityEngine
         public Vector3 localScale { get => LocalScale; set => LocalScale = value; }
         public Transform parent { get => Parent; set => SetParent(value); }
         public int childCount => Children.Count;
-        public Transform GetChild(int index) => Children[index];
 
         public Vector3 position
         {
@@ -201,7 +199,7 @@ namespace UnityEngine
             get => Parent == null ? LocalRotation : Parent.rotation * LocalRotation;
             set => LocalRotation = Parent == null ? value : Quaternion.Inverse(Parent.rotation) * value;
         }
-        public Vector3 lossyScale => Parent == null ? LocalScale : Vector3.Scale(Parent.lossyScale, LocalScale);
+        internal Vector3 lossyScale => Parent == null ? LocalScale : Vector3.Scale(Parent.lossyScale, LocalScale);
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 forward => rotation * Vector3.forward;

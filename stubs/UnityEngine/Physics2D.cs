@@ -8,7 +8,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ForceMode2D { Force, Impulse }
-    public enum CollisionDetectionMode2D { Discrete, Continuous }
+    public enum CollisionDetectionMode2D { Discrete }
     public class PhysicsMaterial2D : Object { }
 
     public class Collider2D : Behaviour
@@ -114,7 +114,6 @@ namespace UnityEngine
         public float angularVelocity;
         public float gravityScale = 1;
         public float drag;
-        public float angularDrag = 0.05f;
         public bool isKinematic;
         public CollisionDetectionMode2D collisionDetectionMode;
         float Mass = 1;
@@ -136,7 +135,7 @@ namespace UnityEngine
 
         /// <summary>The centroid of the body's polygons, in its local space.</summary>
         public Vector2 centerOfMass { get { Shape(out var c, out _); return c; } }
-        public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        internal Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
 
         /// <summary>Area, centroid and second moment (about the centroid, per unit density) of
         /// the polygon colliders on this body's object.</summary>
@@ -312,8 +311,6 @@ namespace UnityEngine
             var key = a.Id < b.Id ? (a.Id, b.Id) : (b.Id, a.Id);
             if (ignore) Ignored.Add(key); else Ignored.Remove(key);
         }
-
-        public static bool GetIgnoreCollision(Collider2D a, Collider2D b) => Ignored.Contains(a.Id < b.Id ? (a.Id, b.Id) : (b.Id, a.Id));
 
         internal static float SegmentDistance(Vector2 p, Vector2 a, Vector2 b)
         {

@@ -5,8 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On }
-    public enum LightProbeUsage { Off, BlendProbes }
+    public enum ShadowCastingMode { Off }
+    public enum LightProbeUsage { Off }
 }
 
 namespace UnityEngine
@@ -218,7 +218,6 @@ namespace UnityEngine
             if (index >= 0 && index < Positions.Length) Positions[index] = position;
             else Debug.LogError("LineRenderer.SetPosition index out of bounds");
         }
-        public Vector3 GetPosition(int index) => Positions[index];
         public void SetPositions(Vector3[] positions)
         {
             for (int i = 0; i < positions.Length && i < Positions.Length; i++) Positions[i] = positions[i];

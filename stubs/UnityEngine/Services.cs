@@ -22,7 +22,7 @@ namespace UnityEngine
         public static float time => Runtime.InFixedStep ? Runtime.FixedTime : Now;
     }
 
-    public enum KeyCode { None, Escape, Space, Return, L, P, R }
+    public enum KeyCode { Escape, L }
 
     public static class Input
     {
@@ -175,7 +175,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly string Url;
         public string error { get; private set; }
-        public string url => Url;
 
         UnityWebRequest(string url) { Url = url; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
