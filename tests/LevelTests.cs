@@ -8,7 +8,6 @@ using Xunit;
 
 public class LevelTests : GameTest
 {
-    // The stand-in has no FindObjectsOfType: its set of live objects is read instead.
     static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
 
     static Shape At(float x, float y) => Physics2D.OverlapPoint(new Vector2(x, y), MeshGenerator.MG.ShapeLayers)?.GetComponent<Shape>();
