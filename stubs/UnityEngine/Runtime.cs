@@ -385,7 +385,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Runtime).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!engine && !Serializable(f.FieldType)) continue;
                     list.Add(f);
@@ -399,7 +399,7 @@ namespace UnityEngine
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t == typeof(AnimationCurve)
-                || t.IsValueType && (t.Assembly == typeof(Runtime).Assembly || (t.Attributes & TypeAttributes.Serializable) != 0);
+                || t.IsValueType && (t.Assembly == typeof(Runtime).Assembly || t.IsDefined(typeof(SerializableAttribute), false));
         }
 
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
