@@ -138,6 +138,9 @@ public static class Game
             case "SubmitScore": GameControl.Control.SubmitScore(); break;
             case "RestartLevel": GameControl.Control.RestartLevel(); break;
             case "GoToMainMenu": GameControl.Control.GoToMainMenu(); break;
+            // The level's debug buttons: a prefab floor on top of the tower.
+            case "GenerateBase": TowerControl.Control.GenerateBase(); break;
+            case "GenerateStage": TowerControl.Control.GenerateStage(); break;
             default: throw new FormatException("no button calls " + method);
         }
     }
