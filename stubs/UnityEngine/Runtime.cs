@@ -27,7 +27,7 @@ namespace UnityEngine
     internal static class Runtime
     {
         internal static int PrefabDepth, BuildDepth, FrameCount, FixedSteps;
-        internal static bool QuitRequested, InFixedStep, InEndOfFrame;
+        internal static bool QuitRequested, InFixedStep;
         internal static float FixedTime;
         internal static string PendingScene, ActiveScene = "";
         internal static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
@@ -193,7 +193,6 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: return phase == "end";
                 case WaitForSeconds _: return phase == "update" && FrameCount > c.Frame && Time.time >= c.Until;
                 case AsyncOperation op: return phase == "update" && op.isDone;
-                case Coroutine other: return phase == "update" && other.Done;
                 default: return phase == "update" && FrameCount > c.Frame;
             }
         }
@@ -236,9 +235,7 @@ namespace UnityEngine
                 foreach (var c in cam.gameObject.Components.ToArray())
                     if (c is MonoBehaviour b && b.enabled && Has(b, "OnRenderImage"))
                         Call(b, "OnRenderImage", new object[] { RenderTexture.Screen, RenderTexture.Screen });
-            InEndOfFrame = true;
             Resume("end");
-            InEndOfFrame = false;
             FlushDestroys();
             Input.EndFrame();
             if (PendingScene != null)
