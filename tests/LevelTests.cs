@@ -153,6 +153,8 @@ public class LevelTests : GameTest
         for (int i = 0; i < 2; i++)
         {
             Player old = Player;
+            Player.transform.position = new Vector3(-50, 300);
+            Host.Frames(3);
             Drown();
             game.RestartLevel();
             Host.Frames(3);

@@ -211,6 +211,7 @@ namespace UnityEngine
         // ---- the frame ----
         internal static void Frame()
         {
+            LoadPendingScene();
             FrameCount++;
             RunStarts();
             float dt = 1f / 60f * Time.timeScale;
@@ -238,14 +239,18 @@ namespace UnityEngine
             Resume("end");
             FlushDestroys();
             Input.EndFrame();
-            if (PendingScene != null)
-            {
-                string scene = PendingScene;
-                PendingScene = null;
-                foreach (var go in new List<GameObject>(Live))
-                    if (go.transform.parent == null && !go.KeptOnLoad) DestroyNow(go);
-                BuildScene(scene);
-            }
+            LoadPendingScene();
+        }
+
+        // A scene asked for between frames is loaded before the next frame runs any script.
+        static void LoadPendingScene()
+        {
+            if (PendingScene == null) return;
+            string scene = PendingScene;
+            PendingScene = null;
+            foreach (var go in new List<GameObject>(Live))
+                if (go.transform.parent == null && !go.KeptOnLoad) DestroyNow(go);
+            BuildScene(scene);
         }
 
         static void RunStarts()
