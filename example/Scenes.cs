@@ -83,8 +83,6 @@ public static class Scenes
         weather.LightCamera.orthographicSize = 30;
 
         var tower = Manager<TowerControl>(managers, "TowerControl");
-        tower.UnitXLenght = 16;
-        tower.UnitYLenght = 16;
         tower.UnitSize = 5;
         tower.Chamfer = 0.5f;
         tower.TowerBases = Prefabs.BasePrefabs;

@@ -11,9 +11,9 @@ public class AdaptiveCollectable : AdaptiveJoint {
 
 
     void Start () {
-        CreateJoint();
         TR = GetComponent<TrailRenderer>();
         TR.enabled = false;
+        CreateJoint();
     }
 	
     IEnumerator Collecting() {
@@ -21,7 +21,7 @@ public class AdaptiveCollectable : AdaptiveJoint {
         float T = 0;
         float TRatio = 0;
         Vector3 InitialPos = transform.position;
-        Vector3 PerpendicularF = new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), 0).normalized;
+        Vector3 PerpendicularF = new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), 0).normalized;
         Vector3 PerpendicularPoint = transform.position - PerpendicularF * 20;
         while (T < TimeToCollect) {
             TRatio = T / TimeToCollect;

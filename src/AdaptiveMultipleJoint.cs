@@ -37,8 +37,8 @@ public class AdaptiveMultipleJoint : AdaptiveJoint {
         {
             if (FJs[i] != null) {
                 Destroy(FJs[i]);
-                FJs.RemoveAt(i);
             }
+            FJs.RemoveAt(i);
         }
         // The centre point picks the shape all the others are fixed to.
         ShapeCol = Physics2D.OverlapPoint(transform.position, MeshGenerator.MG.ShapeLayers);
@@ -80,6 +80,7 @@ public class AdaptiveMultipleJoint : AdaptiveJoint {
         }
 
         AttachedShape = ShapeCol.gameObject.GetComponent<Shape>();
+        AttachedShapes.Clear();
         for (int i = 0; i < AttachPoint.Count; i++) {
             AttachedShapes.Add(ShapesCol[i].gameObject.GetComponent<Shape>());
         }

@@ -52,6 +52,7 @@ public class AdaptiveThruster : AdaptiveJoint {
         if (MassToHold == 0) {
             MassToHold = AttachedShape.Mass * 0.01f * PercentMassToHold;
         }
+        StopCoroutine("Thrusting");
         StartCoroutine("Thrusting");
 
         transform.SetParent(ShapeCol.transform);

@@ -20,14 +20,16 @@ public class Bullet : PoolObject
         }
     }
     public int Speed = 10;
+    int InitSpeed;
 
     void Awake()
     {
         BulletSp = gameObject.GetComponent<SpriteRenderer>();
+        InitSpeed = Speed;
     }
     void Update()
     {
-        transform.Translate(transform.right * Time.deltaTime * Speed);
+        transform.Translate(Vector3.right * Time.deltaTime * Speed);
     }
 
     void OnTriggerEnter2D(Collider2D Col)
@@ -55,7 +57,6 @@ public class Bullet : PoolObject
 
     public IEnumerator StandStill(float T)
     {
-        int InitSpeed = Speed;
         Speed = 0;
         yield return new WaitForSeconds(T);
         Speed = InitSpeed;

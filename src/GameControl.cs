@@ -97,7 +97,7 @@ public class GameControl : MonoBehaviour
         Application.targetFrameRate = 60;
 
         // The first instance survives scene loads. A copy that arrives with a reloaded scene
-        // destroys its own object.
+        // destroys its own object and goes no further.
         if (Control == null)
         {
             DontDestroyOnLoad(this.gameObject);
@@ -106,6 +106,7 @@ public class GameControl : MonoBehaviour
         else if (Control != this)
         {
             Destroy(this.gameObject);
+            return;
         }
 
         // Three loops run for the object's whole life: the game clock, hand-applied gravity and

@@ -165,7 +165,10 @@ public class Lightning : PoolObject
             }
             LightningLine[LightningLine.Length - 1] = TempLightningLine[TempLightningLine.Length - 1];
         }
-        MF.mesh = MeshFromLine(LightningLine);
+        // Each redraw replaces the bolt's mesh, so the one before it is destroyed.
+        if (Msh != null) Destroy(Msh);
+        Msh = MeshFromLine(LightningLine);
+        MF.mesh = Msh;
     }
 
     Vector2 FindMiddlePoint(Vector2 P1, Vector2 P2)

@@ -41,9 +41,8 @@ public class OutScreenUI : MonoBehaviour {
             float CamHeight = Camera.main.orthographicSize - 10;
             Vector3 UIPosition = new Vector3(Mathf.Clamp(Target.position.x, Camera.main.transform.position.x - CamWidth, Camera.main.transform.position.x + CamWidth), Mathf.Clamp(Target.position.y, Camera.main.transform.position.y - CamHeight, Camera.main.transform.position.y + CamHeight), -5);
             Vector2 TargetDirection = UIPosition - Target.position;
-            // With YOnly the distance is signed, so targets whose clamped offset is negative never
-            // show.
-            float Distance = YOnly ? TargetDirection.y : TargetDirection.magnitude;
+            // With YOnly only the height counts, above or below the screen.
+            float Distance = YOnly ? Mathf.Abs(TargetDirection.y) : TargetDirection.magnitude;
             // Within 1 unit the target counts as on screen and the marker shrinks away.
             if (Distance > 1)
             {

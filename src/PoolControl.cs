@@ -20,10 +20,9 @@ public class PoolControl : MonoBehaviour {
     //use to precreate a pool
     public void CreatePool(GameObject Prefab, int PoolSize) {
         int PoolKey = Prefab.GetInstanceID();
-        // A holder object is created even when the pool already exists.
-        GameObject PoolHolder = new GameObject(Prefab.name + "Pool");
-        PoolHolder.transform.parent = transform;
         if (!Pools.ContainsKey(PoolKey)) {
+            GameObject PoolHolder = new GameObject(Prefab.name + "Pool");
+            PoolHolder.transform.parent = transform;
             Pools.Add(PoolKey, new Queue<ObjInstance>());
 
             for (int i = 0; i < PoolSize; i++) {

@@ -12,6 +12,11 @@ public class PostEffect : MonoBehaviour {
         intermediateRT = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
     }
 
+    private void OnDestroy()
+    {
+        Destroy(intermediateRT);
+    }
+
     void OnRenderImage(RenderTexture source, RenderTexture destination)
     {
         // Game time drives the desaturation amount of the first pass.

@@ -155,6 +155,8 @@ public class Shape : PoolObject , ITimable {
     }
 
     public void Init() {
+        // A piece reused while still in play is taken off the lists first.
+        Kill();
         IsFixed = false;
         IsDanger = false;
         IsElectric = false;
@@ -204,7 +206,8 @@ public class Shape : PoolObject , ITimable {
 
         CurrentTime = Mathf.Min(GameTime.GTime, OTime);
 
-        if (RB != null) {
+        // A frozen piece stays frozen until the time scale is above 0 again.
+        if (RB != null && (PreviousTime > 0 || CurrentTime > 0)) {
 
             // A previous scale of 0 means the piece was frozen. Its stored velocity is restored,
             // scaled against the time that was in effect before the pause.
@@ -213,6 +216,7 @@ public class Shape : PoolObject , ITimable {
                 CurrentOverPreviousTime = CurrentTime / TimeAtPause;
                 RB.velocity = VelocityAtPause * CurrentOverPreviousTime;
                 RB.angularVelocity = AngularVelocityAtPause * CurrentOverPreviousTime;
+                RB.mass = Mass / CurrentTime;
             }
             else {
                 if (CurrentTime > 0) {

@@ -197,7 +197,8 @@ public class SliceMesh : MonoBehaviour
 
     public void Explosion(float StartAngle, Vector3 Position, float Radius, int ShapeResolution, Shape[] Shapes, bool Cuts, float Emissive)
     {
-        Vector2[] Explosion = new Vector2[ShapeResolution];
+        // The last point repeats the first, so the slice closes the circle.
+        Vector2[] Explosion = new Vector2[ShapeResolution + 1];
         // Angle step in radians. For example, ShapeResolution 8 gives 45 degrees per point.
         float AnglePortion = 360f / ShapeResolution * Mathf.Deg2Rad;
 
@@ -219,6 +220,7 @@ public class SliceMesh : MonoBehaviour
             // is 0. StartAngle is in radians.
             Explosion[i] = Position + new Vector3(Mathf.Sin(i * AnglePortion + StartAngle), Mathf.Cos(i * AnglePortion + StartAngle)) * Radius;
         }
+        Explosion[ShapeResolution] = Explosion[0];
 
         // Shake strength grows with radius and saturates at 1. For example, radius 5 gives 0.5,
         // and radius 10 or more gives 1.
@@ -622,45 +624,45 @@ public class SliceMesh : MonoBehaviour
                     Overlapping = !Overlapping;
                 }
             }
+        }
 
-            // This holds when the outlines crossed exactly twice, one exit and one re-entry.
-            // Otherwise the shapes are not merged, and the newer shape becomes the merge target.
-            if (shp1.MSH.vertexCount == SizeCheck.Count - 2 + OverlappingVertices)
+        // This holds when the outlines crossed exactly twice, one exit and one re-entry.
+        // Otherwise the shapes are not merged, and the newer shape becomes the merge target.
+        if (shp1.MSH.vertexCount == SizeCheck.Count - 2 + OverlappingVertices)
+        {
+            // The walk direction around shp2 depends on whether the vertex after the exit edge
+            // lies outside shp1. This keeps the spliced vertices on the outer boundary.
+            bool ClockwiseSist = !shp1.CLD.OverlapPoint(shp2.transform.TransformPoint(shp2.MSH.vertices[RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom+1]));
+            if (ClockwiseSist)
             {
-                // The walk direction around shp2 depends on whether the vertex after the exit edge
-                // lies outside shp1. This keeps the spliced vertices on the outer boundary.
-                bool ClockwiseSist = !shp1.CLD.OverlapPoint(shp2.transform.TransformPoint(shp2.MSH.vertices[RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom+1]));
-                if (ClockwiseSist)
+                for (int k = RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom + 1; k != HitIndex; k = k + 1 == shp2.MSH.vertexCount ? 0 : k + 1)
                 {
-                    for (int k = RemovedFrom + 1 == shp2.MSH.vertexCount ? 0 : RemovedFrom + 1; k != HitIndex; k = k + 1 == shp2.MSH.vertexCount ? 0 : k + 1)
-                    {
-                        SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
-                        RemovedTo++;
-                    }
+                    SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
+                    RemovedTo++;
                 }
-                else
-                {
-                    for (int k = RemovedFrom; k != (HitIndex == 0 ? shp2.MSH.vertexCount - 1 : HitIndex - 1); k = k == 0 ? shp2.MSH.vertexCount - 1 : k - 1)
-                    {
-                        SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
-                        RemovedTo++;
-                    }
-                }
-
-                bool Fixed = shp1.IsFixed || shp2.IsFixed;
-
-                DestroyOneShape(shp1);
-                DestroyOneShape(shp2);
-                // The merged shape is rebuilt from world-space points. Both sources are destroyed
-                // before this, but shp1's slice info is still read from the destroyed component.
-                Shape ss = MeshGenerator.MG.CreateNewShape(SizeCheck.ToArray(), SizeCheck.ToArray(), null, shp1.SliceInfos, 0.5f, false);
-                ss.Hit = ss.HitMineral;
-                LastDrawnShape = ss;
             }
             else
             {
-                LastDrawnShape = shp2;
+                for (int k = RemovedFrom; k != (HitIndex == 0 ? shp2.MSH.vertexCount - 1 : HitIndex - 1); k = k == 0 ? shp2.MSH.vertexCount - 1 : k - 1)
+                {
+                    SizeCheck.Insert(RemovedTo, shp2.transform.TransformPoint(shp2.MSH.vertices[k]));
+                    RemovedTo++;
+                }
             }
+
+            bool Fixed = shp1.IsFixed || shp2.IsFixed;
+
+            DestroyOneShape(shp1);
+            DestroyOneShape(shp2);
+            // The merged shape is rebuilt from world-space points. Both sources are destroyed
+            // before this, but shp1's slice info is still read from the destroyed component.
+            Shape ss = MeshGenerator.MG.CreateNewShape(SizeCheck.ToArray(), SizeCheck.ToArray(), null, shp1.SliceInfos, 0.5f, false);
+            ss.Hit = ss.HitMineral;
+            LastDrawnShape = ss;
+        }
+        else
+        {
+            LastDrawnShape = shp2;
         }
     }
 

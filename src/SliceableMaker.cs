@@ -57,13 +57,13 @@ public class SliceableMaker : MonoBehaviour {
 		}
 		
 		// Both paths set NewShape before this point; when the collider is missing they log and
-		// return without one, so these steps need it.
+		// leave without one, and there is nothing to mark.
+		if (NewShape == null) return;
 		if (IsDanger)
 		{
 			NewShape.MR.material = Instantiate(MeshGenerator.MG.DangerMaterial);
-			// This reads the sprite texture even on the mesh path, so a danger or electric mesh
-			// also needs a SpriteRenderer.
-			NewShape.MR.material.SetTexture("_MainTex", SliceableSR.sprite.texture);
+			// The shape keeps its own texture: the sprite's, or the mesh's own.
+			NewShape.MR.material.SetTexture("_MainTex", Mat.mainTexture);
 			NewShape.gameObject.layer = 12;
 			NewShape.IsDanger = true;
 		}
@@ -72,7 +72,7 @@ public class SliceableMaker : MonoBehaviour {
 		if (IsElectric)
 		{
 			NewShape.MR.material = Instantiate(MeshGenerator.MG.ElectricMaterial);
-            NewShape.MR.material.SetTexture("_MainTex", SliceableSR.sprite.texture);
+            NewShape.MR.material.SetTexture("_MainTex", Mat.mainTexture);
 			NewShape.IsElectric = true;
 			GameControl.Control.AllElectric.Add(NewShape);
 		}

@@ -30,10 +30,9 @@ public class SoundControl : MonoBehaviour {
 		else if (Control != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 
-		// This runs even on a duplicate that was just destroyed, so it creates the pool and starts
-		// music again.
 		PoolControl.Control.CreatePool(SoundPlayerPrefab, 1000);
 		StartCoroutine(LaunchMusic());
 	}
@@ -41,6 +40,8 @@ public class SoundControl : MonoBehaviour {
 	IEnumerator LaunchMusic()
 	{
 		SoundPlayer SP = new GameObject().AddComponent<SoundPlayer>();
+		// The music lives as long as this controller, across scene loads too.
+		SP.transform.parent = transform;
 
 		SP.AS.clip = Music;
 		SP.AS.loop = true;

@@ -50,8 +50,8 @@ public class TowerControl : MonoBehaviour {
 	public float TowerStageHeight = 42.35f;
 	public float TowerStageWidth = 42.35f;
 	public float Chamfer = 0.5f;
-	public int UnitXLenght = 10;
-	public int UnitYLenght = 10;
+	public int UnitXLenght = 16;
+	public int UnitYLenght = 16;
 	public float UnitSize = 5f;
 
 	public GameObject[] TowerBases;
@@ -97,7 +97,7 @@ public class TowerControl : MonoBehaviour {
 			Destroy(gameObject);
 		}
 
-		// Derived values overwrite the inspector fields: 10 cells × 5 units gives a 50-unit floor.
+		// Derived values overwrite the inspector fields: 16 cells × 5 units gives an 80-unit floor.
 		TowerStageHeight = UnitYLenght * UnitSize;
 		TowerStageWidth = UnitXLenght * UnitSize;
 	}
@@ -111,8 +111,8 @@ public class TowerControl : MonoBehaviour {
 
 	void ResetStageGrid()
 	{
-		// The grid is column-major: cell (x, y) is at x*UnitYLenght + y, so 10×10 cell (3,2) is at
-		// 32.
+		// The grid is column-major: cell (x, y) is at x*UnitYLenght + y, so 16×16 cell (3,2) is at
+		// 50.
 		StageGridOccupation = new bool[UnitXLenght * UnitYLenght];
 		for (int i = 0; i < StageGridOccupation.Length ; i++)
         {
@@ -125,11 +125,10 @@ public class TowerControl : MonoBehaviour {
 
 		System.Collections.Generic.List<Vector2> FreePositions = new System.Collections.Generic.List<Vector2>();
 
-		// Exclusive upper bounds mean a piece never touches the last column or row; a full-width
-		// or full-height piece finds no slot.
-		for (int X = 0; X < UnitXLenght - XSize; X++)
+		// Every position where the piece lies wholly inside the grid, up to the last column and row.
+		for (int X = 0; X <= UnitXLenght - XSize; X++)
 		{
-			for (int Y = 0; Y < UnitYLenght - YSize; Y++)
+			for (int Y = 0; Y <= UnitYLenght - YSize; Y++)
 			{
 				if (TestFit(XSize, YSize, X, Y))
 				{
@@ -144,8 +143,7 @@ public class TowerControl : MonoBehaviour {
 		}
 		else
 		{
-			// (-1,-1) means no room. Callers pass it on unchecked, which would index outside the
-			// grid.
+			// (-1,-1) means no room; the piece is then left out of the floor.
 			return new Vector2(-1, -1);
 		}
 	}
@@ -204,6 +202,7 @@ public class TowerControl : MonoBehaviour {
             if (Blocks[P].RandomPosition)
             {
                 Vector2 FreePos = PlacePiece(Blocks[P].SizeX, Blocks[P].SizeY);
+                if (FreePos.x < 0) continue;
                 Blocks[P].PosX = Mathf.RoundToInt(FreePos.x);
                 Blocks[P].PosY = Mathf.RoundToInt(FreePos.y);
             }

@@ -87,7 +87,7 @@ public class Water : MonoBehaviour
                     // Damps the push by how far the point already is from rest, so waves stop
                     // growing near WaveMaxHeight.
                     WaterPointsYVel[i] += ((Col.attachedRigidbody.GetPointVelocity(transform.TransformPoint(WaterPointsPosition[i])).y * S.Mass * 0.03f) - (WaterSpeed * 2f * GameTime.GTime)) * Time.deltaTime * (1f - Mathf.Clamp01(Mathf.Abs(WaterPointsDistance[i]) / WaveMaxHeight));
-                    Col.attachedRigidbody.AddForceAtPosition(Vector3.up * Boyuancy * Time.deltaTime * S.Mass, WaterPointsPosition[i]);
+                    Col.attachedRigidbody.AddForceAtPosition(Vector3.up * Boyuancy * Time.deltaTime * S.Mass, transform.TransformPoint(WaterPointsPosition[i]));
                 }
             }
         }
@@ -96,9 +96,10 @@ public class Water : MonoBehaviour
             WaterPointsYVelTemp[p] += WaterPointsYVel[p - 1] * WaterDisipation * GameTime.GTime;
             WaterPointsYVelTemp[(WaterPointNbr - p) - 1] += WaterPointsYVel[WaterPointNbr - p] * WaterDisipation * GameTime.GTime;
             }
-        // After these two lines both fields name the same array.
+        // The buffers swap: the spread velocities are used, the old ones take the next spread.
+        float[] WaterPointsYVelSwap = WaterPointsYVelTemp;
         WaterPointsYVelTemp = WaterPointsYVel;
-        WaterPointsYVel = WaterPointsYVelTemp;
+        WaterPointsYVel = WaterPointsYVelSwap;
         
         for (int i = 0; i < WaterPointNbr; i++)
         {
@@ -180,7 +181,7 @@ public class Water : MonoBehaviour
         {
             // Maps the entry x to the nearest surface point and kicks it by the body's momentum,
             // clamped to a valid index.
-            WaterPointsYVel[Mathf.Clamp(Mathf.RoundToInt(((Col.transform.position.x + Width * 0.5f) / Width) * (WaterPointNbr)), 0, WaterPointNbr - 1)] += ((Col.attachedRigidbody.velocity.y) * 0.015f * Col.attachedRigidbody.mass);
+            WaterPointsYVel[Mathf.Clamp(Mathf.RoundToInt(((transform.InverseTransformPoint(Col.transform.position).x + Width * 0.5f) / Width) * (WaterPointNbr - 1)), 0, WaterPointNbr - 1)] += ((Col.attachedRigidbody.velocity.y) * 0.015f * Col.attachedRigidbody.mass);
         }
     }
 }

@@ -32,10 +32,9 @@ public class WeatherControl : MonoBehaviour
         else if (Control != this)
         {
             Destroy(gameObject);
+            return;
         }
 
-        // Runs even on an instance being destroyed, since Destroy only takes effect at the end of
-        // the frame.
         MainColorLUT = GenerateLUT(MainColors);
         SecondaryColorLUT = GenerateLUT(SecondaryColors);
         GenerateBackground();
@@ -73,7 +72,7 @@ public class WeatherControl : MonoBehaviour
             // 255.
             int TexIndex = Mathf.RoundToInt(i / (float)(BackgroundMRs.Length - 1) * (MainColorLUT.width - 1));
             Debug.Log(TexIndex);
-            Debug.Log(TexIndex + " " + MainColorLUT.GetPixel(1, TexIndex));
+            Debug.Log(TexIndex + " " + MainColorLUT.GetPixel(TexIndex, 0));
             GameObject New = Instantiate(BackgroundPrefab);
             // Each layer sits one unit further back, starting at z = 10.
             New.transform.position = Vector3.zero + Vector3.forward * (10 + i);

@@ -117,9 +117,19 @@ public class LevelTests : GameTest
         Mesh mesh = water.GetComponent<MeshFilter>().mesh;
         float y = water.transform.position.y, low = Surface(mesh).Min();
         Player.RB.velocity = new Vector2(0, -1000);
+        // The splash spreads a point a frame: of two fresh copies, only the splashed one's
+        // neighbours move apart from the calm one's, not the points past them.
+        Water calm = Object.Instantiate(water), splashed = Object.Instantiate(water);
         water.SendMessage("OnTriggerEnter2D", Player.GetComponent<Collider2D>());
+        splashed.SendMessage("OnTriggerEnter2D", Player.GetComponent<Collider2D>());
+        Host.Frame();
+        float[] still = Surface(calm.GetComponent<MeshFilter>().mesh), waved = Surface(splashed.GetComponent<MeshFilter>().mesh);
+        Assert.True(waved[6] < still[6] && waved[4] < still[4]);
+        Assert.Equal(still[7], waved[7]);
         Host.Frame();
         Assert.True(Surface(mesh).Min() < low - 1);
+        Object.Destroy(calm.gameObject);
+        Object.Destroy(splashed.gameObject);
 
         Shape sunk = Square(0, y - 150, 2);
         Player.transform.position = new Vector3(-50, y - 3.5f);
@@ -132,7 +142,7 @@ public class LevelTests : GameTest
         Host.Frames(10);
         Assert.True(game.ScreenDeath.activeSelf);
         Assert.DoesNotContain(sunk, MeshGenerator.MG.Shapes);
-        Assert.Equal(y + 68 / 60f, water.transform.position.y, 3);
+        Assert.Equal(y + 69 / 60f, water.transform.position.y, 3);
 
         Assert.InRange(Surface(mesh).Max(Mathf.Abs), 0, 10);
         Shape floating = Square(0, water.transform.position.y - 6, 10);
@@ -183,6 +193,9 @@ public class LevelTests : GameTest
         Assert.Equal("50", best.DistanceTM.text);
         Assert.Equal(game.OffScreenScoreIcon, best.IconDisplay.sprite);
         Assert.Equal(0, mine.Lo.SizeDestination);
+        best.YOnly = true;
+        Host.Frame();
+        Assert.Equal(1, best.Lo.SizeDestination);
         Player.transform.position = new Vector3(-50, -100);
         Host.Frames(3);
         Assert.True(mine == null);
@@ -232,5 +245,8 @@ public class LevelTests : GameTest
             tower.GenerateStage(tower.RandomStage);
             Assert.Equal(area, tower.StageGridOccupation.Count(o => o));
         }
+        // A piece as large as the grid fits it; one with no room left is left out.
+        tower.GenerateStage(new[] { new Block(16, 16), new Block(1, 1) });
+        Assert.DoesNotContain(false, tower.StageGridOccupation);
     }
 }

@@ -68,8 +68,11 @@ public class PieceTests : GameTest
         Assert.Equal(2, bolts.Length);
         Assert.All(bolts, b => Assert.Equal(new Vector3(-50, 200), b.transform.position));
         Assert.All(bolts, b => Assert.Equal(new Vector2(0, -175), b.LightEnd));
+        Mesh drawn = bolts[0].GetComponent<MeshFilter>().mesh;
+        Host.Frame();
+        Assert.True(drawn == null && bolts[0].GetComponent<MeshFilter>().mesh != null);
         Shape ground = At(-50, 47);
-        Host.Frames(80);
+        Host.Frames(79);
         Assert.True(ground.gameObject.activeSelf);
         Host.Frames(15);
         Assert.False(ground.gameObject.activeSelf);
@@ -100,6 +103,20 @@ public class PieceTests : GameTest
         Assert.True(slab.Hit == slab.HitMineral && stone.Hit == stone.HitMineral && !slab.IsDanger && slab.gameObject.layer == 10);
         Assert.Equal(64, stone.Mass, 1);
         Assert.Equal("Stone_Emissive", stone.MR.material.GetTexture("_Emissive").name);
+
+        // A danger mesh keeps its own texture without a sprite; without a collider it makes nothing.
+        foreach (bool collider in new[] { true, false })
+        {
+            var go = new GameObject("Hot");
+            go.SetActive(false);
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(300, 0), new Vector3(300, 8), new Vector3(308, 8) }, uv = new[] { Vector2.zero, Vector2.up, new Vector2(1, 1) }, triangles = new[] { 0, 1, 2 } };
+            go.AddComponent<MeshRenderer>().sharedMaterial = Prefabs.StoneMat;
+            if (collider) go.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(300, 0), new Vector2(300, 8), new Vector2(308, 8) };
+            go.AddComponent<SliceableMaker>().IsDanger = true;
+            go.SetActive(true);
+        }
+        Shape hot = At(302, 6);
+        Assert.True(hot.IsDanger && hot.MR.material.mainTexture == Prefabs.StoneTex);
     }
 
     [Fact]
@@ -125,9 +142,19 @@ public class PieceTests : GameTest
         Host.Frame();
         Assert.Equal(left.RB, Assert.Single(stone.gameObject.GetComponents<FixedJoint2D>()).connectedBody);
 
+        // The cut coil's upper third holds on with the same thrust as before, half a pull upward.
+        Slice(coil, o.x + 15, o.y + 1, o.x + 25, o.y + 1);
+        Shape upper = At(o.x + 20, o.y + 2), lower = At(o.x + 20, o.y - 2);
+        coilV = upper.RB.velocity.y;
+        spikesV = spikes.RB.velocity.y;
+        Host.Frames(30);
+        Assert.Equal(-(spikes.RB.velocity.y - spikesV) / 2, upper.RB.velocity.y - coilV, 2);
+
         var gem = stone.AJs.OfType<AdaptiveCollectable>().Single();
-        var thruster = coil.AJs.OfType<AdaptiveThruster>().Single();
-        MeshGenerator.MG.MeshSlicer.DestroyOneShape(coil);
+        var thruster = upper.AJs.OfType<AdaptiveThruster>().Single();
+        MeshGenerator.MG.MeshSlicer.DestroyOneShape(upper);
+        MeshGenerator.MG.MeshSlicer.DestroyOneShape(lower);
+        Assert.Empty(coil.AJs);
         MeshGenerator.MG.MeshSlicer.DestroyOneShape(stone);
         float d = Vector2.Distance(gem.transform.position, Player.transform.position);
         Host.Frame();
@@ -138,6 +165,14 @@ public class PieceTests : GameTest
         Assert.Equal(Player.transform, gem.transform.parent);
         Host.Frames(40);
         Assert.True(gem == null);
+
+        // A pickup that starts over empty space flies to the player at once.
+        var stray = new GameObject("Stray");
+        stray.transform.position = new Vector3(300, 300);
+        var trail = stray.AddComponent<TrailRenderer>();
+        stray.AddComponent<AdaptiveCollectable>();
+        Host.Frames(2);
+        Assert.True(trail.enabled && stray.transform.position != new Vector3(300, 300));
     }
 
     [Fact]
@@ -202,6 +237,12 @@ public class PieceTests : GameTest
         Assert.Equal(Player.PlayerColor, sr.color);
         Vector3 right = go.transform.right;
         Assert.Equal(45, Mathf.Atan2(right.y, right.x) * Mathf.Rad2Deg, 3);
+        // Touched again while standing still, it still sets off along its facing afterwards.
+        go.SendMessage("OnTriggerEnter2D", Player.GetComponent<Collider2D>());
+        Vector3 start = go.transform.position;
+        Host.Frames(10);
+        Vector3 moved = go.transform.position - start;
+        Assert.Equal(45, Mathf.Atan2(moved.y, moved.x) * Mathf.Rad2Deg, 3);
         go.SendMessage("OnTriggerEnter2D", At(-50, 47).CLD);
         Assert.False(go.activeSelf);
     }

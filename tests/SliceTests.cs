@@ -47,6 +47,11 @@ public class SliceTests : GameTest
         Draw(0, V(-85, 65), V(-85, 75), V(-75, 75), V(-75, 65));
         drawn = ShapesLeftOf(-70);
         Assert.Equal(175, Assert.Single(drawn).Mass, 2);
+
+        // Outlines crossing four times are not merged, even where the count matches mid-walk.
+        Shape square = Square(-300, 0, 10), wedge = MakeShape(V(-303, 5), V(-295, 13), V(-295, 5));
+        MeshGenerator.MG.MeshSlicer.AddMeshes(square, wedge);
+        Assert.Equal(new[] { 32, 100 }, ShapesLeftOf(-250).Select(s => Mathf.RoundToInt(s.Mass)).OrderBy(m => m));
     }
 
     [Fact]
@@ -73,6 +78,12 @@ public class SliceTests : GameTest
         Square(-300, 0, 10);
         Slice(false, V(-302, 0.005f), V(-288, 0.005f));
         Assert.Equal(99.95f, Assert.Single(ShapesLeftOf(-250)).Mass, 2);
+
+        // An explosion's circle is closed: a shape only its last segment crosses is cut too.
+        foreach (var s in ShapesLeftOf(-250)) MeshGenerator.MG.MeshSlicer.DestroyOneShape(s);
+        Shape post = MakeShape(V(-304, 6), V(-304, 12), V(-302, 12), V(-302, 6));
+        MeshGenerator.MG.MeshSlicer.Explosion(0, new Vector3(-300, 0), 10, 9, new[] { post }, false, 1);
+        Assert.Equal(2, ShapesLeftOf(-250).Length);
     }
 
     [Fact]
