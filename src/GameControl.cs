@@ -214,6 +214,7 @@ public class GameControl : MonoBehaviour
         CM.Target.Clear();
 
         IsPlayersDead = false;
+        IsPause = false;
         ScreenDeath.SetActive(false);
         ScreenPause.SetActive(false);
         SceneManager.LoadScene(SceneManager.GetActiveScene().name);
@@ -232,6 +233,7 @@ public class GameControl : MonoBehaviour
         CM.Target.Clear();
 
         IsPlayersDead = false;
+        IsPause = false;
         ScreenDeath.SetActive(false);
         ScreenPause.SetActive(false);
         SceneManager.LoadScene("MainMenu");
