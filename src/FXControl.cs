@@ -20,6 +20,7 @@ public class FXControl : MonoBehaviour
         else if (Control != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         PoolControl.Control.CreatePool(PuffPrefab, 50);

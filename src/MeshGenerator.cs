@@ -17,7 +17,8 @@ public class MeshGenerator : MonoBehaviour
 
     void Awake()
 	{
-        // Keeps one instance across scene loads; a duplicate destroys its own object.
+        // Keeps one instance across scene loads; a duplicate destroys its own object and goes no
+        // further.
         if (MG == null)
         {
             DontDestroyOnLoad(gameObject);
@@ -26,6 +27,7 @@ public class MeshGenerator : MonoBehaviour
         else if (MG != this)
         {
             Destroy(gameObject);
+            return;
         }
         PoolControl.Control.CreatePool(ShapePrefab, 20000);
         Path = gameObject.AddComponent<LineRenderer>();
