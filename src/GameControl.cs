@@ -147,7 +147,7 @@ public class GameControl : MonoBehaviour
         }
 
         // The height is sent rounded, so 123.6 is sent as 124.
-        Highscores.AddNewHighscore(Monicker.text, (int)Mathf.RoundToInt(BestHeight));
+        Highscores.AddNewHighscore(Monicker.text, Mathf.RoundToInt(BestHeight));
         PlayerPrefs.SetString("Monicker", Monicker.text);
     }
 

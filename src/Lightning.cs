@@ -94,7 +94,7 @@ public class Lightning : PoolObject
             if (i > 0)
             {
                 // Each segment is cast from its end back to its start, against shape layers only.
-                LightningColHits.AddRange(Physics2D.RaycastAll(LightningCut[i], LightningCut[i - 1] - LightningCut[i], (LightningCut[i - 1] - LightningCut[i]).magnitude, (int)MeshGenerator.MG.ShapeLayers));
+                LightningColHits.AddRange(Physics2D.RaycastAll(LightningCut[i], LightningCut[i - 1] - LightningCut[i], (LightningCut[i - 1] - LightningCut[i]).magnitude, MeshGenerator.MG.ShapeLayers));
             }
         }
 

@@ -88,7 +88,7 @@ public class SliceMesh : MonoBehaviour
 
     public void DestroyOneShape(Vector2 Position)
     {
-        ShapeHit = Physics2D.Raycast(Position, Vector2.zero, 20, (int)MeshGenerator.MG.ShapeLayers);
+        ShapeHit = Physics2D.Raycast(Position, Vector2.zero, 20, MeshGenerator.MG.ShapeLayers);
         if (ShapeHit.collider != null)
         {
             for (int i = 0; i < MeshGenerator.MG.Shapes.Count; i++)
@@ -205,7 +205,7 @@ public class SliceMesh : MonoBehaviour
         // With no shapes given, every shape on the shape layers within the radius is affected.
         if (Shapes == null || Shapes.Length <= 0)
         {
-            Collider2D[] ShapesCo = Physics2D.OverlapCircleAll(Position, Radius,(int)MeshGenerator.MG.ShapeLayers);
+            Collider2D[] ShapesCo = Physics2D.OverlapCircleAll(Position, Radius,MeshGenerator.MG.ShapeLayers);
 
             Shapes = new Shape[ShapesCo.Length];
             for (int i = 0; i < ShapesCo.Length; i++)
@@ -250,7 +250,7 @@ public class SliceMesh : MonoBehaviour
         {
             // Shapes are queried again each frame because the previous cut replaced the shapes it
             // split.
-            Collider2D[] ShapesCo = Physics2D.OverlapCircleAll(Position, Radius, (int)MeshGenerator.MG.ShapeLayers);
+            Collider2D[] ShapesCo = Physics2D.OverlapCircleAll(Position, Radius, MeshGenerator.MG.ShapeLayers);
 
             Shape[] Shapes = new Shape[ShapesCo.Length];
             for (int j = 0; j < ShapesCo.Length; j++)

@@ -101,7 +101,7 @@ public class SliceableMaker : MonoBehaviour {
 			Mat = Instantiate(gameObject.GetComponent<Renderer>().material);
 			// The emissive texture is looked up by naming convention: Resources/Textures/<main
 			// texture name>_Emissive.
-			Texture2D text = (Texture2D)Resources.Load("Textures/" + (gameObject.GetComponent<Renderer>().material.mainTexture.name).ToString() + "_Emissive");
+			Texture2D text = (Texture2D)Resources.Load("Textures/" + gameObject.GetComponent<Renderer>().material.mainTexture.name + "_Emissive");
             Debug.Log(text);
 			Mat.SetTexture("_Emissive", text);
             NewShape = MeshGenerator.MG.CreateNewShape(ShapePoints, ShapeUvs, Mat, null, Density, IsFixed);

@@ -180,7 +180,7 @@ public class TowerControl : MonoBehaviour {
     {
         // The background is centred on the floor at z=1 behind the pieces. TowerHeight is
         // incremented only afterwards.
-        GameObject towerbackground = Instantiate(TowerBackgroundPrefab, new Vector3(0, TowerStageHeight * (TowerHeight) + TowerStageHeight * 0.5f, 1), Quaternion.identity) as GameObject;
+        GameObject towerbackground = Instantiate(TowerBackgroundPrefab, new Vector3(0, TowerStageHeight * (TowerHeight) + TowerStageHeight * 0.5f, 1), Quaternion.identity);
         towerbackground.transform.localScale = new Vector3(TowerStageWidth, TowerStageHeight, 1);
         Instantiate(SpecialStagePrefab[Random.Range(0, SpecialStagePrefab.Length)], new Vector3(0, TowerStageHeight * (TowerHeight) + TowerStageHeight * 0.5f, 1), Quaternion.identity);
         TowerHeight += 1;
@@ -188,7 +188,7 @@ public class TowerControl : MonoBehaviour {
 
 	public void GenerateStage(Block[] Blocks)
 	{
-        GameObject towerbackground = Instantiate(TowerBackgroundPrefab, new Vector3(0, TowerStageHeight * (TowerHeight) + TowerStageHeight * 0.5f, 1), Quaternion.identity) as GameObject;
+        GameObject towerbackground = Instantiate(TowerBackgroundPrefab, new Vector3(0, TowerStageHeight * (TowerHeight) + TowerStageHeight * 0.5f, 1), Quaternion.identity);
         // The extra 0.5 height here differs from the special stage background, which may overlap
         // the floor seams.
         towerbackground.transform.localScale = new Vector3(TowerStageWidth, TowerStageHeight + 0.5f, 1);
@@ -310,20 +310,20 @@ public class TowerControl : MonoBehaviour {
 
         if (isDanger)
         {
-            GameObject Light = Instantiate(LightPrefab, JoinObj.transform) as GameObject;
+            GameObject Light = Instantiate(LightPrefab, JoinObj.transform);
             Light.transform.localPosition = Vector3.zero;
         }
 	}
 
 	public void GenerateBase()
 	{
-		GameObject Base = Instantiate(TowerBases[Random.Range(0, TowerBases.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity) as GameObject;
+		GameObject Base = Instantiate(TowerBases[Random.Range(0, TowerBases.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
 		TowerHeight += 1;
 	}
 
 	public void GenerateStage()
 	{
-		GameObject Stage = Instantiate(TowerStages[Random.Range(0, TowerStages.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity) as GameObject;
+		GameObject Stage = Instantiate(TowerStages[Random.Range(0, TowerStages.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
 		TowerHeight += 1;
 	}
 

@@ -78,7 +78,7 @@ public class Water : MonoBehaviour
         for (int i = 0; i < WaterPointNbr; i++)
         {
             // Probes 2 units below each surface point to find a shape sitting in the water.
-            Collider2D Col = Physics2D.OverlapPoint(transform.TransformPoint(WaterPointsPosition[i] + Vector3.down * 2f), (int)MeshGenerator.MG.ShapeLayers);
+            Collider2D Col = Physics2D.OverlapPoint(transform.TransformPoint(WaterPointsPosition[i] + Vector3.down * 2f), MeshGenerator.MG.ShapeLayers);
             if (Col != null)
             {
                 if (Col.attachedRigidbody.mass < 1000f)
@@ -139,7 +139,7 @@ public class Water : MonoBehaviour
         {
             // Divides by Length rather than Length - 1, so U never quite reaches 1 at the last
             // column.
-            float X = (float)i / (float)SurfaceLine.Length;
+            float X = (float)i / SurfaceLine.Length;
             MshVertices[i * 2] = SurfaceLine[i]; 
             MshVertices[i * 2 + 1] = new Vector3(SurfaceLine[i].x, -Width, 0f);
 
