@@ -237,8 +237,8 @@ public class MeshGenerator : MonoBehaviour
     public bool LineIntersection(Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p4)
     {
         Vector2 p;
-        float d1x = p2.x - p1.x, nd2x = p3.x - p4.x, mx, Mx, d1y = p2.y - p1.y, nd2y = p3.y - p4.y, my, My, d1XPd2X, d1YPd2Y;
-        float tX, tY, uNum, uDenom, t, u;
+        float d1x = p2.x - p1.x, nd2x = p3.x - p4.x, mx, Mx, d1y = p2.y - p1.y, nd2y = p3.y - p4.y, my, My, d1XPd2X;
+        float tX, tY, uNum, t;
         if (d1x < 0)
         { Mx = p1.x; mx = p2.x; }
         else
@@ -264,7 +264,7 @@ public class MeshGenerator : MonoBehaviour
             if (My < p3.y || my > p4.y) return false;
         }
         tX = p1.x - p3.x; tY = p1.y - p3.y;
-        uNum = (nd2y * tX - nd2x * tY); uDenom = (d1XPd2X = d1y * nd2x - d1x * nd2y);
+        uNum = (nd2y * tX - nd2x * tY); d1XPd2X = d1y * nd2x - d1x * nd2y;
         if (d1XPd2X > 0)
         {
             if (uNum < 0 || uNum > d1XPd2X) return false;

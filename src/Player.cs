@@ -273,7 +273,7 @@ public class Player : MonoBehaviour {
         Shoot = true;
         Seal.SizeDestination = 1f;
         // With no stick input the aim falls back to the current motion, snapped to 8 directions.
-        Vector2 Direction = GetSteppedVector(RB.velocity); ;
+        Vector2 Direction = GetSteppedVector(RB.velocity);
         RB.velocity = Vector2.zero;
         RB.gravityScale = 0;
         List<Shape> Projectiles = new List<Shape>();

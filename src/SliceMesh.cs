@@ -353,7 +353,6 @@ public class SliceMesh : MonoBehaviour
 
     public void SliceMeshes(Vector2[] SlicePoints, Shape[] Shapes, bool DensitySensitive)
     {
-        int TempId;
         if (Shapes.Length == 0)
         {
             return;
@@ -362,11 +361,10 @@ public class SliceMesh : MonoBehaviour
         ShapeSlice SliceInfo;
 
         Vector2[] ScaledSlice;
-        Vector2 PointTemp, NextPointTemp, PointShape, NextPointShape, uvA, uvB,uvC, MiddlePoint = Vector2.zero;
+        Vector2 PointTemp, NextPointTemp, PointShape, NextPointShape;
         Material[] ShapesMaterial = new Material[Shapes.Length];
         MeshFilter[] ShapesMeshFilter = new MeshFilter[Shapes.Length];
         Collider2D[] ShapesCollider2D = new Collider2D[Shapes.Length];
-        int PointAmount = 0;
         for (int i = 0; i < Shapes.Length; i++)
         {
             ShapesMaterial[i] = Shapes[i].MR.material;
@@ -378,8 +376,6 @@ public class SliceMesh : MonoBehaviour
         for (int d = 0; d < Shapes.Length; d++)
         {
             MS = Vector2.zero;
-            TempId = 0;
-            PointAmount = 0;
             Intersections.Clear();
             IntersectionsIndexOnShape.Clear();
             CompShapes.Clear();
@@ -442,10 +438,6 @@ public class SliceMesh : MonoBehaviour
                             IntersectionsIndexOnShape.Add(j);
                         }
 
-                        if(Intersections.Count == 1)
-                        {
-                            TempId = j;
-                        }
                         // Each odd-numbered crossing is an entry into the shape and opens a new
                         // list. Slice points found inside the collider on later segments are added
                         // to that list until the next entry.

@@ -50,7 +50,6 @@ public class SoundPlayer : PoolObject {
 
 	IEnumerator PlayingSound()
 	{
-		float T = 0;
 		// A looping source never finishes, so it is only stopped through KillSound.
 		while (AS.isPlaying || AS.loop)
 		{

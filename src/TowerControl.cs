@@ -215,7 +215,7 @@ public class TowerControl : MonoBehaviour {
         // at +0.75 width, odd floors at -0.75.
         if(TowerHeight >= 1)
         {
-            Shape vehiculeshape = Instantiate(VehiculePrefabs[UnityEngine.Random.Range(0, VehiculePrefabs.Length)], new Vector3((TowerHeight % 2) == 0 ? TowerStageWidth * 0.75f : -TowerStageWidth * 0.75f , TowerStageHeight * TowerHeight, 0), Quaternion.identity).GetComponent<Shape>();
+            Instantiate(VehiculePrefabs[UnityEngine.Random.Range(0, VehiculePrefabs.Length)], new Vector3((TowerHeight % 2) == 0 ? TowerStageWidth * 0.75f : -TowerStageWidth * 0.75f , TowerStageHeight * TowerHeight, 0), Quaternion.identity);
         }
 
         TowerHeight += 1;
@@ -317,13 +317,13 @@ public class TowerControl : MonoBehaviour {
 
 	public void GenerateBase()
 	{
-		GameObject Base = Instantiate(TowerBases[Random.Range(0, TowerBases.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
+		Instantiate(TowerBases[Random.Range(0, TowerBases.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
 		TowerHeight += 1;
 	}
 
 	public void GenerateStage()
 	{
-		GameObject Stage = Instantiate(TowerStages[Random.Range(0, TowerStages.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
+		Instantiate(TowerStages[Random.Range(0, TowerStages.Length)], Vector3.up * TowerStageHeight * TowerHeight, Quaternion.identity);
 		TowerHeight += 1;
 	}
 
