@@ -24,7 +24,6 @@ public class PieceTests : GameTest
         shape.gameObject.SendMessage("OnCollisionEnter2D", Host.Collision(other.CLD, point));
     }
 
-    // Job 13
     [Fact]
     public void HardImpactCutsAroundTheContactShakesTheCameraAndPlaysAShatter()
     {
@@ -48,7 +47,6 @@ public class PieceTests : GameTest
         Assert.Equal(cam, Camera.main.transform.position);
     }
 
-    // Job 18
     [Fact]
     public void LightningStrikesTheNearestElectricShapeOrGoesBackToThePool()
     {
@@ -82,7 +80,7 @@ public class PieceTests : GameTest
         Assert.Empty(Active<Lightning>(Prefabs.LightningPrefab));
     }
 
-    // Job 21: the special stage's pieces, centred on the floor's middle
+    // The special stage's pieces, centred on the floor's middle
     static Vector2 SpecialStage()
     {
         var o = new Vector2(0, TowerControl.Control.TowerStageHeight * TowerControl.Control.TowerHeight + 40);
