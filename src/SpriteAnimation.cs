@@ -13,8 +13,8 @@ public class SpriteAnimation : MonoBehaviour {
 		get{ return currentFrameIndex;}
 		set
 		{
-			// The check uses the old index: the sprite shown before this object is destroyed is
-			// the second to last frame, so the last frame never appears.
+			// The check uses the old index: the last frame is shown for one FrameTime, and the
+			// step after it destroys this object.
 			if (currentFrameIndex < AnimationFrames.Length-1)
 			{
 				currentFrameIndex = value;
